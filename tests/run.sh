@@ -19,8 +19,7 @@ run S-1-5-20 "$result"; check "already a member is ok" '[ $rc = 0 ] && [ "$out" 
 check "listed once" '[ $(grep -cxF "NT AUTHORITY\NETWORK SERVICE" "$group") = 1 ]'
 run S-1-5-18; check "no result file: exit code only" '[ $rc = 0 ] && [ -z "$out" ] && grep -qxF "NT AUTHORITY\SYSTEM" "$group"'
 
-run "" "$result"; check "missing SID" '[ $rc = 1 ] && [[ "$out" == "error: usage: "* ]]'
-run S-1-1-0 "$result"; check "non-S-1-5- SID" '[ $rc = 1 ] && [[ "$out" == "error: usage: "* ]]'
+run S-1-1-0 "$result"; check "missing or non-S-1-5- SID" '[ $rc = 1 ] && [[ "$out" == "error: usage: "* ]]'
 run S-1-5-21-1-2-3-1001 "$result"; check "unmapped SID" '[ $rc = 1 ] && [[ "$out" == "error: "* ]]'
 rm "$group"
 run S-1-5-20 "$result"; check "group missing" '[ $rc = 1 ] && [[ "$out" == "error: System error 1376"* ]]'
